@@ -27,7 +27,9 @@ namespace ObdaTec.Tests
 				Message = (string)form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
 				var buttons = form.Controls.OfType<Button>().ToList();
 				Buttons = string.Join(",", buttons.Select(b => b.Text));
-				buttons.FirstOrDefault(b => b.Text == click)?.PerformClick();
+				// A box without that button is closed, so the test fails instead of waiting forever.
+				var button = buttons.FirstOrDefault(b => b.Text == click);
+				if (button != null) button.PerformClick(); else form.Close();
 			};
 			timer.Start();
 			Code = AppDomain.CurrentDomain.ExecuteAssembly(exe, args);
