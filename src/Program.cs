@@ -40,7 +40,7 @@ namespace ObdaTec
 			Main(string[] cargs)
 		{
 			string
-				j;
+				arg;
 			int
 				n = 0;
 			MessageBoxButtons
@@ -56,7 +56,7 @@ namespace ObdaTec
 				);
 			TitleArg = progname;
 
-			j = "";
+			arg = "";
 			Nargs = cargs.Length;
 
 			// rem judges if input is a option
@@ -77,25 +77,25 @@ namespace ObdaTec
 			{
 				for (n = 0; n < Nargs; n++)
 				{
-				  	j = cargs[n];
+				  	arg = cargs[n];
 
 					// The first word not starting with / or - ends option parsing, and n stays on
 					// it as the start of the message text. If every word is an option, n equals
 					// the original count and no text remains.
-					if (Regex.IsMatch(j, "^(/|-)"))
+					if (Regex.IsMatch(arg, "^(/|-)"))
 					{
-						var optvar = j.ToLower();
+						var optvar = arg.ToLower();
 						if (isTitleOption(optvar))
 						{
 							TitleArg =
-								getnextarg(j,
+								getnextarg(arg,
 							               cargs,
 							               ref n);
 						}
 						else if (isButtontypeOption(optvar))
 						{
 							ButtontypeArg =
-								getnextarg(j, cargs, ref n);
+								getnextarg(arg, cargs, ref n);
 						}
 						else if (isUseNlcodeOption(optvar))
 						{
@@ -103,7 +103,7 @@ namespace ObdaTec
 						}
 						else
 						{
-							throw new Exception(j + ": unrecognised option");
+							throw new Exception(arg + ": unrecognised option");
 						}
 					}
 					else
